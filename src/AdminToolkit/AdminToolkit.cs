@@ -88,6 +88,17 @@ namespace AdminToolkit
         }
 
         internal static List<string> AdminRoles;
+
+        /// <summary>
+        /// Fills AdminRoles with the codes of the server roles that hold any of the administrator privileges.
+        /// </summary>
+        private void PopulateAdminRoleTable()
+        {
+            AdminRoles = ServerAPI.Server.Config.Roles
+                .Where(role => role.Privileges.Any(priv => adminPriviledges.Contains(priv)))
+                .Select(role => role.Code)
+                .ToList();
+        }
         /// <summary>
         /// Called when running as a server side mod.
         /// </summary>
