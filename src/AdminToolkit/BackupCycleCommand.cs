@@ -152,12 +152,12 @@ namespace AdminToolkit
                 if (dbBackups.Length > CachedConfiguration.BackupCount)
                 {
                     Logger.VerboseDebug("There are {0} backup files, over set limit", dbBackups.Length);
-                    FileInfo secondNewest = dbBackups.OrderBy(fi => fi.CreationTimeUtc).FirstOrDefault();
-                    if (secondNewest != null)
+                    FileInfo oldestBackup = dbBackups.OrderBy(fi => fi.CreationTimeUtc).FirstOrDefault();
+                    if (oldestBackup != null)
                     {
-                        Logger.VerboseDebug("Oldest backup file: {0}", secondNewest.FullName);
-                        secondNewest.Delete();
-                        Logger.Notification("Deleted old Backup: {0}", secondNewest.Name);
+                        Logger.VerboseDebug("Oldest backup file: {0}", oldestBackup.FullName);
+                        oldestBackup.Delete();
+                        Logger.Notification("Deleted old Backup: {0}", oldestBackup.Name);
                     }
                 }
             }
