@@ -107,8 +107,8 @@ namespace AdminToolkit
         {
             base.StartServerSide(api);
             Mod.Logger.Notification("Starting Administrators Toolkit mod");
-            API = api as ICoreAPI;
-            ServerAPI = API as ICoreServerAPI;
+            API = api;
+            ServerAPI = api;
 
             PopulateAdminRoleTable();
             PrepareServersideConfig();
@@ -139,7 +139,7 @@ namespace AdminToolkit
 
         private string BoomingVoiceOfAuthority(IServerPlayer byPlayer, int channelId, string message, BoolRef consumed)
         {
-            if ((AdminRoles as IEnumerable<string>).Contains(byPlayer.Role.Code))
+            if (AdminRoles.Contains(byPlayer.Role.Code))
             {
                 consumed.value = false;
                 StringBuilder sb = new StringBuilder();
@@ -148,8 +148,7 @@ namespace AdminToolkit
                     sb.Append(chr);
                     if (!Char.IsWhiteSpace(chr))
                     {
-                        char accnt = '\u0332';  // unicode COMBINING LOW LINE (Accent) #x300 is upper for comparison
-                        sb.Append(accnt.ToString());
+                        sb.Append('\u0332');  // unicode COMBINING LOW LINE (Accent) #x300 is upper for comparison
                     }
                 }
                 return sb.ToString();

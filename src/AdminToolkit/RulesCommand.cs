@@ -138,7 +138,7 @@ namespace AdminToolkit
 
         private void UponJoin(IServerPlayer byPlayer)
         {
-            if ((AdminToolkit.AdminRoles as IEnumerable<string>).Contains(byPlayer.Role.Code))
+            if (AdminToolkit.AdminRoles.Contains(byPlayer.Role.Code))
             {   // Welcome [role] playername to the server!
                 StringBuilder msgLine = new StringBuilder();
                 msgLine.AppendFormat("<font color='{1}' weight='bold'>«{0}» ̠{2}̠ </font> Present."
