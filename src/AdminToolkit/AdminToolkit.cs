@@ -23,11 +23,6 @@ namespace AdminToolkit
 
         #region private properties
 
-        private ICoreAPI API
-        {
-            get;
-            set;
-        }
         private ICoreServerAPI ServerAPI
         {
             get;
@@ -107,7 +102,6 @@ namespace AdminToolkit
         {
             base.StartServerSide(api);
             Mod.Logger.Notification("Starting Administrators Toolkit mod");
-            API = api;
             ServerAPI = api;
 
             PopulateAdminRoleTable();
